@@ -1,0 +1,13 @@
+namespace Ellera.FieldComponentLibrary.Abstractions.Interfaces;
+
+/// <summary>
+/// Base addresses of the field management and gateway services.
+/// </summary>
+public interface IFieldManagementApiUrlProvider
+{
+    string FieldManagementApiBaseUrl { get;  }
+
+    string FieldGatewayApiBaseUrl { get; }
+
+    string FieldGatewayEndpoint { get; }
+}
