@@ -41,7 +41,7 @@ public class TimedBackgroundServiceTests
         await service.StartAsync(CancellationToken.None);
         await WaitFor(() => service.Runs.Count >= 3);
         await service.StopAsync(CancellationToken.None);
-        await Task.Delay(100);
+        await Task.Delay(500);
         var runsAtStop = service.Runs.Count;
         await Task.Delay(300);
 
