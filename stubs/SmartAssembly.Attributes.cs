@@ -18,8 +18,5 @@ public sealed class ObfuscateToAttribute : Attribute
 {
     public ObfuscateToAttribute(string newName)
     {
-        NewName = newName;
     }
-
-    public string NewName { get; }
 }
