@@ -11,9 +11,9 @@ namespace Light.GuardClauses
             return parameter ?? throw new ArgumentNullGuardException(parameterName);
         }
 
-        public static T MustNotBe<T>(this T parameter, T other, string? parameterName = null) where T : IEquatable<T>
+        public static T MustNotBe<T>(this T parameter, T other) where T : IEquatable<T>
         {
-            return parameter.Equals(other) ? throw new ArgumentException($"The value must not be {other}.", parameterName) : parameter;
+            return parameter.Equals(other) ? throw new ArgumentException($"The value must not be {other}.") : parameter;
         }
 
         public static string MustNotBeNullOrEmpty(this string? parameter, string? parameterName = null, string? message = null)
@@ -26,9 +26,9 @@ namespace Light.GuardClauses
             return parameter.Length == 0 ? throw new ArgumentException(message ?? "The string must not be empty.", parameterName) : parameter;
         }
 
-        public static T MustNotBeDefault<T>(this T parameter, string? parameterName = null)
+        public static T MustNotBeDefault<T>(this T? parameter) where T : class
         {
-            return EqualityComparer<T>.Default.Equals(parameter, default) ? throw new ArgumentNullGuardException(parameterName, "The value must not be the default value.") : parameter;
+            return parameter ?? throw new ArgumentNullGuardException(null, "The value must not be the default value.");
         }
     }
 }
