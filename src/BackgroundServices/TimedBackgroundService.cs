@@ -121,6 +121,12 @@ public abstract class TimedBackgroundService<TService> : IHostedService, IAsyncD
 
         _interval = interval;
 
+        // A timer that is not started keeps the new interval for its next start.
+        if (!_startedAt.HasValue)
+        {
+            return;
+        }
+
         TimeSpan? timerDelta = null;
 
         // Still inside the initial delay: the first run keeps its original due time. For example,
@@ -137,8 +143,9 @@ public abstract class TimedBackgroundService<TService> : IHostedService, IAsyncD
             timerDelta = _lastTick.Value.Add(interval) <= TimeProvider.GetLocalNow() ? TimeSpan.Zero : _lastTick.Value.Add(interval) - TimeProvider.GetLocalNow();
         }
 
-        // With no start and no tick recorded, this falls back to the full initial start delay.
-        StartTimer(timerDelta);
+        // With no tick recorded after the initial delay, this falls back to the full initial start
+        // delay. The start time is kept, so the initial delay still counts from the real start.
+        _timer.Change(timerDelta ?? InitialStartDelay, interval);
     }
 
     /// <summary>
@@ -201,9 +208,8 @@ public abstract class TimedBackgroundService<TService> : IHostedService, IAsyncD
         var correlationId = Guid.NewGuid();
         using var loggerScope = Logger.BeginScope("Timer correlation id {correlationId:B}", correlationId);
 
-        // The read and the write of the flag are not atomic, so two ticks that arrive together can
-        // both run.
-        if (_isExecuting && !AllowConcurrentExecutions)
+        // The flag is read and set in one step, so of two ticks that arrive together only one runs.
+        if (Interlocked.Exchange(ref _isExecuting, true) && !AllowConcurrentExecutions)
         {
             Logger.LogTrace("Timer execution skipped as previous execution is still in progress and concurrent executions are disabled, retrying after {interval}, next at ~ {next}", Interval, TimeProvider.GetLocalNow().Add(Interval));
             return;
@@ -211,8 +217,6 @@ public abstract class TimedBackgroundService<TService> : IHostedService, IAsyncD
 
         try
         {
-            _isExecuting = true;
-
             // main execution in background service thread
             Logger.LogTrace("Timer starting execution {correlationId:B}, timeout is {timeout}", correlationId, ExecutionTimeout);
             using CancellationTokenSource timeoutToken = new(ExecutionTimeout);

@@ -140,7 +140,7 @@ public class EventLogEntryExtractor : IEventLogEntryExtractor
                             Task = eventInstance.Task,
                             TaskDisplayName = SafeGetTaskDisplayName(eventInstance),
                             ThreadId = eventInstance.ThreadId,
-                            TimeCreatedUtc = eventInstance.TimeCreated,
+                            TimeCreatedUtc = eventInstance.TimeCreated?.ToUniversalTime(),
                             UserId = eventInstance.UserId?.Value,
                             Version = eventInstance.Version,
                             Message = SafeFormatDescription(eventInstance)

@@ -78,9 +78,12 @@ public class SignatureVerifier : ISignatureVerifier
             using var x509 = X509Certificate.CreateFromSignedFile(filePath);
             using var certificate2 = new X509Certificate2(x509);
 
-            // Verify returns false rather than throwing when the chain is not trusted, and that
-            // result is not used here. The following checks still run whatever it returns.
-            certificate2.Verify();
+            // Verify returns false rather than throwing when the chain is not trusted.
+            if (!certificate2.Verify())
+            {
+                _logger.LogError("The certificate chain of the signature of file \"{file}\" is not trusted", filePath);
+                return false;
+            }
 
             if (_logger.IsEnabled(LogLevel.Trace))
             {

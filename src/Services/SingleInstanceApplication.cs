@@ -46,6 +46,7 @@ public class SingleInstanceApplication : IDisposable
             // Failed to get the semaphore within the specified timeOut, another instance of the application must be running
             if (_hasHandle == false)
             {
+                _semaphore.Close();
                 throw new SingleInstanceApplicationException(applicationName, semaphoreName, (TimeSpan)timeOut);
             }
         }

@@ -1,4 +1,7 @@
 using System.IO.Abstractions;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using Ellera.FieldComponentLibrary.Abstractions.Constants;
 using Ellera.FieldComponentLibrary.Abstractions.Extensions;
 using Ellera.FieldComponentLibrary.Abstractions.Interfaces;
 using Light.GuardClauses.Exceptions;
@@ -43,6 +46,18 @@ public sealed class SignatureVerifierTests : IDisposable
 
         Assert.False(_verifier.IsSignatureValid(_fileSystem.FileInfo.New(path)));
         Assert.Contains(_logger.Entries, entry => entry.Level == LogLevel.Error);
+    }
+
+    [Fact]
+    public void A_self_signed_certificate_with_an_expected_name_is_not_valid()
+    {
+        var path = Path.Combine(_root, "signer.cer");
+        using var key = RSA.Create(2048);
+        var request = new CertificateRequest($"CN={CertificateConstants.ElleraProductionCodeSigningCertificateName}", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        using var certificate = request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+        File.WriteAllBytes(path, certificate.Export(X509ContentType.Cert));
+
+        Assert.False(_verifier.IsSignatureValid(_fileSystem.FileInfo.New(path), verifyOperatingSystemTrust: false));
     }
 
     [Fact]

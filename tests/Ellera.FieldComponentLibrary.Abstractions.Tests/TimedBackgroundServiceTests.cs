@@ -76,6 +76,17 @@ public class TimedBackgroundServiceTests
     }
 
     [Fact]
+    public async Task Setting_the_interval_of_a_timer_that_is_not_started_does_not_start_it()
+    {
+        await using var service = Service(_ => Task.CompletedTask);
+
+        service.Interval = Interval * 2;
+        await Task.Delay(Interval * 10);
+
+        Assert.Empty(service.Runs);
+    }
+
+    [Fact]
     public void A_zero_interval_is_refused()
     {
         Assert.Throws<ArgumentException>(() => new TestService(TimeSpan.Zero, _logger.For<TestService>(), _ => Task.CompletedTask));

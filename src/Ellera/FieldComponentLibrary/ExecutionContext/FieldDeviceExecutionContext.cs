@@ -13,9 +13,9 @@ namespace Ellera.FieldComponentLibrary.ExecutionContext
             CurrentContext = new FieldDeviceContext();
         }
 
-        public async void SetCurrent(FieldDeviceContext context)
+        public void SetCurrent(FieldDeviceContext context)
         {
-            if (!await _semaphore.WaitAsync(_timeout))
+            if (!_semaphore.Wait(_timeout))
             {
                 return;
             }
