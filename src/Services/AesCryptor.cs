@@ -19,69 +19,66 @@ public class AesCryptor: ICryptor
     }
     public string Decrypt(string encryptedText, byte[]? encryptionKey = null)
     {
-        using var ac = Aes.Create();
-        ac.Key = encryptionKey ?? EncryptionKey;
-        var strArray = encryptedText.Split('.');
-        var buffer1 = Convert.FromBase64String(strArray[0]);
-        var buffer2 = Convert.FromBase64String(strArray[1]);
-        if (buffer1.Length < ac.IV.Length)
+        using var aes = Aes.Create();
+        aes.Key = encryptionKey ?? EncryptionKey;
+        var parts = encryptedText.Split('.');
+        var iv = Convert.FromBase64String(parts[0]);
+        var cipherBytes = Convert.FromBase64String(parts[1]);
+        if (iv.Length < aes.IV.Length)
         {
             throw new ArgumentException(
                 "The IV in the encrypted string is not the correct length",
                 nameof(encryptedText));
         }
         
-        ac.IV = buffer1;
-        using var memoryStream1 = new MemoryStream(buffer2);
-        using var cryptoStream = new CryptoStream(memoryStream1, ac.CreateDecryptor(), CryptoStreamMode.Read);
-        using var memoryStream2 = new MemoryStream();
-        cryptoStream.CopyTo(memoryStream2);
+        aes.IV = iv;
+        using var cipherStream = new MemoryStream(cipherBytes);
+        using var cryptoStream = new CryptoStream(cipherStream, aes.CreateDecryptor(), CryptoStreamMode.Read);
+        using var plainStream = new MemoryStream();
+        cryptoStream.CopyTo(plainStream);
         cryptoStream.Close();
-        memoryStream2.Flush();
-        var buffer3 = memoryStream2.ToArray();
-        return _stringEncoding.GetString(buffer3);
+        plainStream.Flush();
+        return _stringEncoding.GetString(plainStream.ToArray());
     }
 
     public CryptoStream DecryptToCryptoStream(Stream stream, byte[]? encryptionKey = null, bool leaveOpen = false)
     {
-        using var ac = Aes.Create();
-        ac.Key = encryptionKey ?? EncryptionKey;
+        using var aes = Aes.Create();
+        aes.Key = encryptionKey ?? EncryptionKey;
         var iv = new byte[16];
         if (stream.Read(iv, 0, 16) != 16)
         {
             throw new IOException("AES IV not found");
         }
-        ac.IV = iv;
-        return new CryptoStream(stream, ac.CreateDecryptor(), CryptoStreamMode.Read, leaveOpen);
+        aes.IV = iv;
+        return new CryptoStream(stream, aes.CreateDecryptor(), CryptoStreamMode.Read, leaveOpen);
     }
 
     public string Encrypt(string plaintext, byte[]? encryptionKey = null)
     {
-        using var ac = Aes.Create();
-        ac.Key = encryptionKey ?? EncryptionKey;
-        var iv = ac.IV;
-        var buffer1 = _stringEncoding.GetBytes(plaintext);
+        using var aes = Aes.Create();
+        aes.Key = encryptionKey ?? EncryptionKey;
+        var iv = aes.IV;
+        var plainBytes = _stringEncoding.GetBytes(plaintext);
         using var memoryStream = new MemoryStream();
-        using var cryptoStream = new CryptoStream(memoryStream, ac.CreateEncryptor(), CryptoStreamMode.Write);
-        cryptoStream.Write(buffer1);
+        using var cryptoStream = new CryptoStream(memoryStream, aes.CreateEncryptor(), CryptoStreamMode.Write);
+        cryptoStream.Write(plainBytes);
         cryptoStream.FlushFinalBlock();
-        var str1 = Convert.ToBase64String(memoryStream.ToArray());
-        var str2 = Convert.ToBase64String(iv);
-        return str2 + "." + str1;
+        return Convert.ToBase64String(iv) + "." + Convert.ToBase64String(memoryStream.ToArray());
     }
 
     public CryptoStream EncryptToCryptoStream(Stream stream, byte[]? encryptionKey = null, bool leaveOpen = false)
     {
-        using var ac = Aes.Create();
-        ac.Key = encryptionKey ?? EncryptionKey;
-        stream.Write(ac.IV);
-        return new CryptoStream(stream, ac.CreateEncryptor(), CryptoStreamMode.Write, leaveOpen);
+        using var aes = Aes.Create();
+        aes.Key = encryptionKey ?? EncryptionKey;
+        stream.Write(aes.IV);
+        return new CryptoStream(stream, aes.CreateEncryptor(), CryptoStreamMode.Write, leaveOpen);
     }
 
     public byte[] GenerateKey()
     {
-        using var ac = Aes.Create();
-        ac.GenerateKey();
-        return ac.Key;
+        using var aes = Aes.Create();
+        aes.GenerateKey();
+        return aes.Key;
     }
 }
