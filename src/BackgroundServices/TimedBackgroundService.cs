@@ -177,9 +177,9 @@ public abstract class TimedBackgroundService<TService> : IHostedService, IAsyncD
         _lastTick = null;
         _startedAt = null;
         Logger.LogTrace("Timer stopped");
-        // -1 disarms the timer. Executions already running continue until they finish or their
-        // token is cancelled.
-        _timer.Change(-1, 0);
+        // An infinite due time disarms the timer. Executions already running continue until they
+        // finish or their token is cancelled.
+        _timer.Change(Timeout.Infinite, 0);
     }
 
     public Task StartAsync(CancellationToken cancellationToken)
