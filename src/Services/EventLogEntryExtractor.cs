@@ -71,11 +71,11 @@ public class EventLogEntryExtractor : IEventLogEntryExtractor
         return eventList;
     }
     
-    private static void ExtractEventsXml(EventLogQuery applicationQuery, ICollection<string> eventList, string eventSourceFilterPrefix)
+    private static void ExtractEventsXml(EventLogQuery query, ICollection<string> eventList, string eventSourceFilterPrefix)
     {
         // A null from ReadEvent marks the end of results, so the loop's continue drops to the
         // while test and exits.
-        using var reader = new EventLogReader(applicationQuery);
+        using var reader = new EventLogReader(query);
 
         EventRecord? eventInstance;
         do
@@ -98,9 +98,9 @@ public class EventLogEntryExtractor : IEventLogEntryExtractor
         } while (eventInstance != null);
     }
     
-    private void ExtractEvents(EventLogQuery applicationQuery, ICollection<EventLogDto> eventList, string eventSourceFilterPrefix)
+    private void ExtractEvents(EventLogQuery query, ICollection<EventLogDto> eventList, string eventSourceFilterPrefix)
     {
-        using var reader = new EventLogReader(applicationQuery);
+        using var reader = new EventLogReader(query);
 
         EventRecord? eventInstance;
         do
