@@ -1,6 +1,5 @@
 using Ellera.FieldComponentLibrary.Abstractions.Interfaces;
 using Microsoft.Win32;
-using RegistryKeyWrapper = Ellera.FieldComponentLibrary.Abstractions.Services.RegistryKeyWrapper;
 
 namespace Ellera.FieldComponentLibrary.Abstractions.Services;
 
