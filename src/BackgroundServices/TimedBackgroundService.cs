@@ -131,7 +131,7 @@ public abstract class TimedBackgroundService<TService> : IHostedService, IAsyncD
 
         // Still inside the initial delay: the first run keeps its original due time. For example,
         // started at 10:00 with a 30 s delay and changed at 10:00:10, the next run is 20 s later.
-        if (_startedAt.HasValue && TimeProvider.GetLocalNow() < _startedAt.Value.Add(InitialStartDelay))
+        if (TimeProvider.GetLocalNow() < _startedAt.Value.Add(InitialStartDelay))
         {
             timerDelta = _startedAt.Value.Add(InitialStartDelay) - TimeProvider.GetLocalNow();
         }
